@@ -1,0 +1,81 @@
+using System;
+using System.Collections.ObjectModel;
+
+
+internal class EnumeratorBase
+{
+    protected uint version;
+    protected EnumeratorBase.EnumState state;
+    protected EnumeratorBase(uint version)
+    {
+        this.version = version;
+        state = EnumeratorBase.EnumState.NotStarted;
+    }
+    protected void ValidateCurrent()
+    {
+        if (state == EnumeratorBase.EnumState.NotStarted) throw new InvalidOperationException(messages[0]);
+        if (state == EnumeratorBase.EnumState.Finished) throw new InvalidOperationException(messages[1]);
+    }
+    protected void CheckVersion(uint expectedVersion)
+    {
+        if (this.version != expectedVersion) throw new InvalidOperationException(messages[2]);
+    }
+    private static string[] messages = new string[] { "Enumeration has not started. Call MoveNext.", "Enumeration already finished.", "Collection was modified; enumeration operation may not execute." };
+    protected enum EnumState
+    {
+        NotStarted,
+        Running,
+        Finished
+    }
+}
+internal struct GridPoint
+{
+    private const int CoordinateBits = 20;
+    public const int MaxCoordinate = 524287;
+    public const int MinCoordinate = -524288;
+    public int X;
+    public int Y;
+    public GridPoint(int x, int y)
+    {
+        this.X = x;
+        this.Y = y;
+    }
+    public GridPoint(ref GridPoint other)
+    {
+        this.X = other.X;
+        this.Y = other.Y;
+    }
+    public override int GetHashCode()
+    {
+        return this.X ^ this.Y;
+    }
+    public override bool Equals(object obj)
+    {
+        GridPoint other = (GridPoint)obj;
+        return this.X == other.X && this.Y == other.Y;
+    }
+    internal static int Compare(GridPoint first, GridPoint second)
+    {
+        if (first.Y < second.Y)
+        {
+            return -1;
+        }
+        if (first.Y > second.Y)
+        {
+            return 1;
+        }
+        if (first.X < second.X)
+        {
+            return -1;
+        }
+        if (first.X > second.X)
+        {
+            return 1;
+        }
+        return 0;
+    }
+    public bool IsValid()
+    {
+        return GridPoint.MinCoordinate <= this.X && this.X <= 524287 && GridPoint.MinCoordinate <= this.Y && this.Y <= 524287;
+    }
+}
