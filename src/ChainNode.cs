@@ -64,7 +64,7 @@ class ChainNode : SweepEvent
             else
                 p_Buffer_cycle = cycle.Edge.Start();
 
-            cycle.Vector.Set(Point, p_Buffer_cycle.Point);
+            cycle.Vector.SetFromPoints(Point, p_Buffer_cycle.Point);
             cycle.SetFlip(cycle.Edge.IsHole);
 
             tri.Add(cycle);
@@ -90,7 +90,7 @@ class ChainNode : SweepEvent
             buf.PrevEdge = tri_i;
             tri_i.MarkDone();
 
-            if (fail == null && !back.Vector.SameDirection(tri_i.Vector))
+            if (fail == null && !back.Vector.IsSameDirection(tri_i.Vector))
                 fail = tri_i;
         }
 
@@ -105,7 +105,7 @@ class ChainNode : SweepEvent
         do
         {
             EdgeNode next = edge.NextEdge;
-            bool same = edge.Edge.IsHole == next.Edge.IsHole && edge.Vector.SameDirection(next.Vector);
+            bool same = edge.Edge.IsHole == next.Edge.IsHole && edge.Vector.IsSameDirection(next.Vector);
 
             if (same && runStart == null && edge.IsLeft())
                 runStart = edge;

@@ -15,8 +15,8 @@ namespace ElementArea {
             AdjustBoundsByRegion(a);
             AdjustBoundsByRegion(b);
 
-            if (!a.Check(BoundsMin, BoundsMax)) throw new Exception("RegionA is invalid!");
-            if (!b.Check(BoundsMin, BoundsMax)) throw new Exception("RegionB is invalid!");
+            if (!a.Check(BoundsMin, BoundsMax)) throw new System.Exception("RegionA is invalid!");
+            if (!b.Check(BoundsMin, BoundsMax)) throw new System.Exception("RegionB is invalid!");
 
             RegionIterator iterator = new RegionIterator(this);
             RealFactory = new Factory(iterator, a, b);

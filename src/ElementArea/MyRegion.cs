@@ -88,7 +88,7 @@ namespace ElementArea {
                 y = v2.y;
             }
 
-            if (sum == 0) throw new Exception("Degenerate contour!!!");
+            if (sum == 0) throw new System.Exception("Degenerate contour!!!");
             return (sum > 0);
         }
 
@@ -110,7 +110,7 @@ namespace ElementArea {
                 y = y2;
             }
 
-            if (sum == 0) throw new Exception("Degenerate contour!!!");
+            if (sum == 0) throw new System.Exception("Degenerate contour!!!");
             return (sum > 0);
         }
 
