@@ -34,14 +34,14 @@ internal class PolygonClipper {
     edgeSelectors[0] = new EdgeSelector(SelectIntersection);
     edgeSelectors[1] = new EdgeSelector(SelectUnion);
     edgeSelectors[2] = new EdgeSelector(SelectXor);
-    edgeSelectors[4] = new EdgeSelector(SelectDifference);
-    edgeSelectors[3] = new EdgeSelector(SelectReverseDifference);
+    edgeSelectors[3] = new EdgeSelector(SelectDifference);
+    edgeSelectors[4] = new EdgeSelector(SelectReverseDifference);
     contourSelectors = new ContourSelector[5];
     contourSelectors[0] = new ContourSelector(SelectIntersection);
     contourSelectors[1] = new ContourSelector(SelectUnion);
     contourSelectors[2] = new ContourSelector(SelectXor);
-    contourSelectors[4] = new ContourSelector(SelectDifference);
-    contourSelectors[3] = new ContourSelector(SelectReverseDifference);
+    contourSelectors[3] = new ContourSelector(SelectDifference);
+    contourSelectors[4] = new ContourSelector(SelectReverseDifference);
     pointPredicate = new ContourPredicate(ContainsPointPredicate);
     insidePredicate = new ContourPredicate(IsInsidePredicate);
   }
