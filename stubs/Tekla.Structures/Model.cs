@@ -84,21 +84,17 @@ namespace Tekla.Structures.Model
 
         public bool SetUserProperty(string name, double value)
         {
-            lock (_userProperties)
-                _userProperties[name] = value;
+            _userProperties[name] = value;
             return true;
         }
 
         public bool GetUserProperty(string name, ref double value)
         {
-            lock (_userProperties)
-            {
-                double stored;
-                if (!_userProperties.TryGetValue(name, out stored))
-                    return false;
-                value = stored;
-                return true;
-            }
+            double stored;
+            if (!_userProperties.TryGetValue(name, out stored))
+                return false;
+            value = stored;
+            return true;
         }
     }
 

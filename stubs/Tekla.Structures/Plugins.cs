@@ -7,22 +7,16 @@ namespace Tekla.Structures.Plugins
     [AttributeUsage(AttributeTargets.Class)]
     public class PluginAttribute : Attribute
     {
-        public readonly string Name;
-
         public PluginAttribute(string name)
         {
-            Name = name;
         }
     }
 
     [AttributeUsage(AttributeTargets.Class)]
     public class InputObjectDependencyAttribute : Attribute
     {
-        public readonly PluginBase.InputObjectDependency Dependency;
-
         public InputObjectDependencyAttribute(PluginBase.InputObjectDependency dependency)
         {
-            Dependency = dependency;
         }
     }
 
