@@ -179,7 +179,10 @@ internal class Polygon: IEnumerable
     internal void LinkContour(Contour contour)
     {
         if (contour.IsPositive())
+        {
+            contour.nextContour = this.contours;
             this.contours = contour;
+        }
         else
         {
             contour.nextContour = this.contours.nextContour;

@@ -81,6 +81,7 @@ class PolygonTriangulator : IDisposable
 
     public void Triangulate(Polygon polygon, int seed)
     {
+        CleanUpSweepState();
 
         this.polygon = polygon;
 
@@ -161,9 +162,9 @@ class PolygonTriangulator : IDisposable
                 throw new InternalErrorException();
             }
         }
-        catch (StackOverflowException)
+        catch (InsufficientExecutionStackException)
         {
-            // deep recursion leads to StackOverflow.
+            // deep recursion runs out of stack.
             throw new HugePolygonException();
         }
         catch
@@ -747,6 +748,7 @@ class PolygonTriangulator : IDisposable
 
     private void Traverse(uint chain, VertexRing region, VertexRing from, Side side)
     {
+        System.Runtime.CompilerServices.RuntimeHelpers.EnsureSufficientExecutionStack();
         if (region == null || region.IsHole)
             return;
 

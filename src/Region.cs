@@ -248,6 +248,9 @@ internal class Region : IEnumerable
             Polygon existed_holders = headPolygon;
             Polygon next_holder;
 
+            if (existed_holders == null)
+                throw new InvalidArgumentException();
+
             do
             {
                 if (contour.IsInside(existed_holders.FirstContour()))

@@ -121,7 +121,7 @@ namespace PolyBooleanExample
 
         public static int Main(string[] args)
         {
-            if (args.Length < 3 || args.Length > 4 || (args.Length == 4 && args[3] != "triangulate"))
+            if (args.Length < 3 || args.Length > 4 || (args.Length == 4 && args[3] != "triangulate") || !Enum.IsDefined(typeof(Operation), args[0]))
             {
                 Console.Error.WriteLine("usage: PolyBoolean AND|OR|XOR|SAB|SBA A B [triangulate]");
                 return 2;

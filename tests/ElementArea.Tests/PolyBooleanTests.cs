@@ -152,5 +152,50 @@ namespace ElementArea.Tests
             Assert.Throws<InvalidArgumentException>(() => new Factory(new GridIterator(), a, null).CalculateResult(Operation.OR, null, false));
             Assert.Throws<InvalidArgumentException>(() => new Factory(new GridIterator(), a, null).CalculateResult((Operation)7, new GridBuilder(), false));
         }
+
+        [Fact]
+        public void TriangulatingAHugePolygonThrowsHugePolygonException()
+        {
+            List<int> comb = new List<int> { 0, 0, 80000, 0 };
+            for (int x = 80000; x > 0; x -= 4)
+                comb.AddRange(new[] { x, 100, x - 1, 150 + x % 70, x - 2, 100 });
+
+            Assert.Throws<HugePolygonException>(() => new Factory(new GridIterator(), new[] { new[] { comb.ToArray() } }, null).CalculateResult(Operation.OR, new GridBuilder(), true));
+        }
+
+        private static Contour Loop(PolygonSource source, int[] loop)
+        {
+            ContourBuilder contour = new ContourBuilder(source);
+            for (int i = 0; i < loop.Length; i += 2)
+                contour.AddVertex(source, loop[i], loop[i + 1], null);
+            contour.Simplify();
+            return contour;
+        }
+
+        [Fact]
+        public void AnOutlineLinkedIntoAPolygonKeepsItsContours()
+        {
+            Polygon polygon = new Polygon();
+            polygon.AddContour(Loop(PolygonSource.Subject, SquareA));
+            polygon.AddContour(Loop(PolygonSource.Subject, SquareC));
+
+            Assert.Equal(2, polygon.ContourCount());
+            Assert.Equal(2, polygon.Cast<Contour>().Count());
+        }
+
+        [Fact]
+        public void ATriangulatorTriangulatesAgain()
+        {
+            Polygon polygon = new Polygon();
+            polygon.AddContour(Loop(PolygonSource.Both, SquareA));
+            polygon.AddContour(Loop(PolygonSource.Both, HoleA));
+
+            using (PolygonTriangulator triangulator = new PolygonTriangulator())
+            {
+                triangulator.Triangulate(polygon, -1);
+                triangulator.Triangulate(polygon, -1);
+            }
+            Assert.Equal(8, polygon.triangles.Length);
+        }
     }
 }
