@@ -338,35 +338,40 @@ namespace ElementArea
 			//Set work plane with transformation plane
 			wph.SetCurrentTransformationPlane(new Model.TransformationPlane(tpg));
 
-			Solid solid = part.GetSolid(Solid.SolidCreationTypeEnum.FITTED);
-			double depth = (solid.MaximumPoint.Z - solid.MinimumPoint.Z) * relativeDepth;
-
-			Geom3d.Point p1 = new Geom3d.Point(solid.MinimumPoint.X, solid.MinimumPoint.Y, solid.MinimumPoint.Z + depth);
-			Geom3d.Point p2 = new Geom3d.Point(solid.MinimumPoint.X, solid.MaximumPoint.Y, solid.MinimumPoint.Z + depth);
-			Geom3d.Point p3 = new Geom3d.Point(solid.MaximumPoint.X, solid.MaximumPoint.Y, solid.MinimumPoint.Z + depth);
-
-			IEnumerator ie = solid.IntersectAllFaces(p1, p2, p3);
-			
-			while(ie.MoveNext())
+			try
 			{
-				ArrayList intersections = ie.Current as ArrayList;
-				if (intersections.Count > 0)
-				{			
-					ArrayList aPolygon = intersections[0] as ArrayList;
+				Solid solid = part.GetSolid(Solid.SolidCreationTypeEnum.FITTED);
+				double depth = (solid.MaximumPoint.Z - solid.MinimumPoint.Z) * relativeDepth;
 
-					ArrayList polygon = new ArrayList();
-					foreach(Geom3d.Point p in aPolygon)
-					{
-						polygon.Add(p);
-					}
-					if(polygon.Count >= 3)
-					{
-						partPolygons.Add(polygon);
+				Geom3d.Point p1 = new Geom3d.Point(solid.MinimumPoint.X, solid.MinimumPoint.Y, solid.MinimumPoint.Z + depth);
+				Geom3d.Point p2 = new Geom3d.Point(solid.MinimumPoint.X, solid.MaximumPoint.Y, solid.MinimumPoint.Z + depth);
+				Geom3d.Point p3 = new Geom3d.Point(solid.MaximumPoint.X, solid.MaximumPoint.Y, solid.MinimumPoint.Z + depth);
+
+				IEnumerator ie = solid.IntersectAllFaces(p1, p2, p3);
+			
+				while(ie.MoveNext())
+				{
+					ArrayList intersections = ie.Current as ArrayList;
+					if (intersections.Count > 0)
+					{			
+						ArrayList aPolygon = intersections[0] as ArrayList;
+
+						ArrayList polygon = new ArrayList();
+						foreach(Geom3d.Point p in aPolygon)
+						{
+							polygon.Add(p);
+						}
+						if(polygon.Count >= 3)
+						{
+							partPolygons.Add(polygon);
+						}
 					}
 				}
 			}
-
-			wph.SetCurrentTransformationPlane(tp);
+			finally
+			{
+				wph.SetCurrentTransformationPlane(tp);
+			}
 		}
 
 		private void GetEdgeOpenings(ArrayList loopPoints, ref ArrayList aaEdgeOpenings)
@@ -603,54 +608,59 @@ namespace ElementArea
 				//Set work plane with transformation plane
 				wph.SetCurrentTransformationPlane(new Model.TransformationPlane(tpg));
 
-				List<Opening> aTempOpenings = new List<Opening>();
-
-				foreach(Part part in aMembers)
+				try
 				{
-					Solid solid = part.GetSolid();
+					List<Opening> aTempOpenings = new List<Opening>();
 
-					Geom3d.Point p1 = new Geom3d.Point(solid.MinimumPoint.X,
-						solid.MinimumPoint.Y, (solid.MinimumPoint.Z + solid.MaximumPoint.Z) / 2);
-					Geom3d.Point p2 = new Geom3d.Point(solid.MinimumPoint.X,
-						solid.MaximumPoint.Y, (solid.MinimumPoint.Z + solid.MaximumPoint.Z) / 2);
-					Geom3d.Point p3 = new Geom3d.Point(solid.MaximumPoint.X,
-						solid.MaximumPoint.Y, (solid.MinimumPoint.Z + solid.MaximumPoint.Z) / 2);
-
-					ArrayList polygons = solid.Intersect(p1, p2, p3);
-					
-					for(int i = 1; i < polygons.Count; i++)
+					foreach(Part part in aMembers)
 					{
-						if(!IsThroughElement(polygons[i] as ArrayList, aMembers))
-							continue;
-						
-						Opening newOpening = new Opening();
-						newOpening.Type = OpeningTypeEnum.ON_EDGE;
-						newOpening.Area = CalculatePolygonArea(polygons[i] as ArrayList);
-						
-						int s1 = -1;
+						Solid solid = part.GetSolid();
 
-						if(newOpening.Area > 2500)
+						Geom3d.Point p1 = new Geom3d.Point(solid.MinimumPoint.X,
+							solid.MinimumPoint.Y, (solid.MinimumPoint.Z + solid.MaximumPoint.Z) / 2);
+						Geom3d.Point p2 = new Geom3d.Point(solid.MinimumPoint.X,
+							solid.MaximumPoint.Y, (solid.MinimumPoint.Z + solid.MaximumPoint.Z) / 2);
+						Geom3d.Point p3 = new Geom3d.Point(solid.MaximumPoint.X,
+							solid.MaximumPoint.Y, (solid.MinimumPoint.Z + solid.MaximumPoint.Z) / 2);
+
+						ArrayList polygons = solid.Intersect(p1, p2, p3);
+					
+						for(int i = 1; i < polygons.Count; i++)
 						{
-							int s2 = -1;
+							if(!IsThroughElement(polygons[i] as ArrayList, aMembers))
+								continue;
+						
+							Opening newOpening = new Opening();
+							newOpening.Type = OpeningTypeEnum.ON_EDGE;
+							newOpening.Area = CalculatePolygonArea(polygons[i] as ArrayList);
+						
+							int s1 = -1;
 
-							if(ContainsXY(aLoops, polygons[i] as ArrayList, ref s1))
+							if(newOpening.Area > 2500)
 							{
-								if(newOpening.Area < aTempOpenings[s1].Area)
+								int s2 = -1;
+
+								if(ContainsXY(aLoops, polygons[i] as ArrayList, ref s1))
 								{
-									aTempOpenings[s1] = newOpening;
-									aLoops[s1] = polygons[i];
+									if(newOpening.Area < aTempOpenings[s1].Area)
+									{
+										aTempOpenings[s1] = newOpening;
+										aLoops[s1] = polygons[i];
+									}
+								}
+								else if(ContainsXY(aOuterNotches, polygons[i] as ArrayList, ref s2) == false)
+								{
+									aTempOpenings.Add(newOpening);
+									aLoops.Add(polygons[i]);
 								}
 							}
-							else if(ContainsXY(aOuterNotches, polygons[i] as ArrayList, ref s2) == false)
-							{
-								aTempOpenings.Add(newOpening);
-								aLoops.Add(polygons[i]);
-							}
-						}
-					}				
+						}				
+					}
 				}
-
-				wph.SetCurrentTransformationPlane(tp);
+				finally
+				{
+					wph.SetCurrentTransformationPlane(tp);
+				}
 			}
 		}
 
@@ -723,58 +733,63 @@ namespace ElementArea
 			wph.SetCurrentTransformationPlane(new Model.TransformationPlane(_mainPart.GetCoordinateSystem()));
 
 			
-			ArrayList aPunchedElements = new ArrayList();
-
-			foreach(Part part in aMembers)
+			try
 			{
-				Solid solid = part.GetSolid();
-				
-				// If the line hits the part, the opening is not through it
-				ArrayList foundPolygons = solid.Intersect(middlePoint, upperMiddlePoint);
-				
-				if(foundPolygons.Count > 0)
-				{
-					snapThrough = false;
-					aPunchedElements.Add(part);
-				}
-			}
+				ArrayList aPunchedElements = new ArrayList();
 
-			// Alternative approach
-			if(snapThrough == false)
-			{
-				// Count intersecting elements and see if points were truly intersected elsewhere
-				int effectiveIntersects = 0;
-				ArrayList aCopyOfOldPoints = CopyPoints(aOpeningPoints);
-
-				foreach(Part part in aPunchedElements)
+				foreach(Part part in aMembers)
 				{
 					Solid solid = part.GetSolid();
-
-					// Need to recreate the points, so they intersect the current element
-					AdjustPointsToMiddle(part, ref aCopyOfOldPoints);
-
-					ArrayList foundPolygons = solid.Intersect(
-						aCopyOfOldPoints[0] as Geom3d.Point,
-						aCopyOfOldPoints[1] as Geom3d.Point,
-						aCopyOfOldPoints[2] as Geom3d.Point);
-
-					for(int i = 1; i < foundPolygons.Count; i++)
+				
+					// If the line hits the part, the opening is not through it
+					ArrayList foundPolygons = solid.Intersect(middlePoint, upperMiddlePoint);
+				
+					if(foundPolygons.Count > 0)
 					{
-						Geom3d.Point foundMiddlePoint =
-							GetMidPoint(foundPolygons[i] as ArrayList);
-
-						// Check if middle point is the same as middle point in original polygon
-						if(true == IsSameXY(middlePoint, foundMiddlePoint, 200))
-							effectiveIntersects++;
+						snapThrough = false;
+						aPunchedElements.Add(part);
 					}
 				}
+
+				// Alternative approach
+				if(snapThrough == false)
+				{
+					// Count intersecting elements and see if points were truly intersected elsewhere
+					int effectiveIntersects = 0;
+					ArrayList aCopyOfOldPoints = CopyPoints(aOpeningPoints);
+
+					foreach(Part part in aPunchedElements)
+					{
+						Solid solid = part.GetSolid();
+
+						// Need to recreate the points, so they intersect the current element
+						AdjustPointsToMiddle(part, ref aCopyOfOldPoints);
+
+						ArrayList foundPolygons = solid.Intersect(
+							aCopyOfOldPoints[0] as Geom3d.Point,
+							aCopyOfOldPoints[1] as Geom3d.Point,
+							aCopyOfOldPoints[2] as Geom3d.Point);
+
+						for(int i = 1; i < foundPolygons.Count; i++)
+						{
+							Geom3d.Point foundMiddlePoint =
+								GetMidPoint(foundPolygons[i] as ArrayList);
+
+							// Check if middle point is the same as middle point in original polygon
+							if(true == IsSameXY(middlePoint, foundMiddlePoint, 200))
+								effectiveIntersects++;
+						}
+					}
 				
-				// Now are all the element's middle points same with opening
-				if(effectiveIntersects == aPunchedElements.Count)
-					snapThrough = true; // Yes, so we'll take this into account
+					// Now are all the element's middle points same with opening
+					if(effectiveIntersects == aPunchedElements.Count)
+						snapThrough = true; // Yes, so we'll take this into account
+				}
 			}
-			
-			wph.SetCurrentTransformationPlane(tp);
+			finally
+			{
+				wph.SetCurrentTransformationPlane(tp);
+			}
 			
 			return snapThrough;
 		}
@@ -794,7 +809,7 @@ namespace ElementArea
 			ArrayList copyOfPoints = new ArrayList();
 
 			foreach(Geom3d.Point point in aPoints)
-				copyOfPoints.Add(point);
+				copyOfPoints.Add(new Geom3d.Point(point.X, point.Y, point.Z));
 
 			return copyOfPoints;
 		}
@@ -899,49 +914,54 @@ namespace ElementArea
 				Model.Part part = aMembers[0] as Model.Part;
 				wph.SetCurrentTransformationPlane(new Model.TransformationPlane(part.GetCoordinateSystem()));
 
-				// First set min and max values for bounding box
-				Solid solid = part.GetSolid();
-
-				maxX = solid.MaximumPoint.X;
-				maxY = solid.MaximumPoint.Y;
-				minX = solid.MinimumPoint.X;
-				minY = solid.MinimumPoint.Y;
-
-				foreach(Part aPart in aMembers)
+				try
 				{
-					solid = aPart.GetSolid();
+					// First set min and max values for bounding box
+					Solid solid = part.GetSolid();
+
+					maxX = solid.MaximumPoint.X;
+					maxY = solid.MaximumPoint.Y;
+					minX = solid.MinimumPoint.X;
+					minY = solid.MinimumPoint.Y;
+
+					foreach(Part aPart in aMembers)
+					{
+						solid = aPart.GetSolid();
 					
-					double height = Math.Abs(solid.MaximumPoint.Z - solid.MinimumPoint.Z);
-					double longSide = Math.Abs(solid.MaximumPoint.X - solid.MinimumPoint.X);
-					if(height > longSide)
-					{					
-						if(Math.Abs(solid.MaximumPoint.X - maxX) < 50 ||
-							Math.Abs(solid.MinimumPoint.X - minX) < 50)
-						{
-							cornerWidthX = height;
+						double height = Math.Abs(solid.MaximumPoint.Z - solid.MinimumPoint.Z);
+						double longSide = Math.Abs(solid.MaximumPoint.X - solid.MinimumPoint.X);
+						if(height > longSide)
+						{					
+							if(Math.Abs(solid.MaximumPoint.X - maxX) < 50 ||
+								Math.Abs(solid.MinimumPoint.X - minX) < 50)
+							{
+								cornerWidthX = height;
+							}
 						}
+
+						if(solid.MinimumPoint.X < minX)
+							minX = solid.MinimumPoint.X;
+						if(solid.MinimumPoint.Y < minY)
+							minY = solid.MinimumPoint.Y;
+						if(solid.MaximumPoint.X > maxX)
+							maxX = solid.MaximumPoint.X;
+						if(solid.MaximumPoint.Y > maxY)
+							maxY = solid.MaximumPoint.Y;
 					}
 
-					if(solid.MinimumPoint.X < minX)
-						minX = solid.MinimumPoint.X;
-					if(solid.MinimumPoint.Y < minY)
-						minY = solid.MinimumPoint.Y;
-					if(solid.MaximumPoint.X > maxX)
-						maxX = solid.MaximumPoint.X;
-					if(solid.MaximumPoint.Y > maxY)
-						maxY = solid.MaximumPoint.Y;
+					// Only set values if there was any effect
+					if(maxX > -1e6 && maxY > -1e6 && minX < 1e6 && minY < 1e6)
+					{
+						bBox.MaxX = maxX;
+						bBox.MaxY = maxY;
+						bBox.MinX = minX;
+						bBox.MinY = minY;
+					}
 				}
-
-				// Only set values if there was any effect
-				if(maxX > -1e6 && maxY > -1e6 && minX < 1e6 && minY < 1e6)
+				finally
 				{
-					bBox.MaxX = maxX;
-					bBox.MaxY = maxY;
-					bBox.MinX = minX;
-					bBox.MinY = minY;
+					wph.SetCurrentTransformationPlane(tp);
 				}
-
-				wph.SetCurrentTransformationPlane(tp);
 			}
 		}
 
