@@ -83,5 +83,3 @@ namespace AllaDex.PolyBoolean.c20
         }
     }
 }
-
-#pragma warning restore 1591

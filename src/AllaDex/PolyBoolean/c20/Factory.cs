@@ -168,3 +168,5 @@ namespace AllaDex.PolyBoolean.c20
         }
     }
 }
+
+#pragma warning restore 1591
