@@ -145,15 +145,15 @@ internal class Polygon: IEnumerable
     /// <summary>
     /// Triangulates polygon.
     /// </summary>
-    /// <param name="maxCoordBits">Defines bit depth for polygon operation. Lower values increase operation speed but can decrease accuracy.</param>
+    /// <param name="seed">Seeds the random order in which the polygon's edges are added.</param>
     /// <exception cref="InternalErrorException"/>
     /// <exception cref="HugePolygonException"/>
-    public void ApplyFillRule(int maxCoordBits)
+    public void Triangulate(int seed)
     {
         triangles = null;
         using (PolygonTriangulator triangulator = new PolygonTriangulator())
         {
-            triangulator.Triangulate(this, maxCoordBits);
+            triangulator.Triangulate(this, seed);
         }
     }
 

@@ -634,7 +634,7 @@ internal class VertexRing : NodeBase {
   public VertexRing Previous;
   public VertexRing Successor;
   public LinkWrapper Handle;
-  public Boolean IsHole;
+  public Boolean Visited;
   private void AddToRing(ref VertexRing head) {
     if (head == null) {
       this.NextRing = this.prevRing = this;
@@ -661,7 +661,7 @@ internal class VertexRing : NodeBase {
     this.Previous = source.Previous;
     this.Successor = source.Successor;
     this.Handle = source.Handle;
-    this.IsHole = source.IsHole;
+    this.Visited = source.Visited;
   }
   public void RemoveFromRing(ref VertexRing head) {
     if (this == head)

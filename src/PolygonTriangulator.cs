@@ -11,7 +11,7 @@ class PolygonTriangulator : IDisposable
     private SpanRecord[] triCandidates;
     private uint triCandidatesCount;
     private uint nextSweepVertexIndex;
-    private ScanEvent[] qArray;
+    private ScanEvent[] stack;
     private uint resultCount;
     private bool disposed = false;
     private readonly ScanEvent bigRVert;
@@ -23,8 +23,8 @@ class PolygonTriangulator : IDisposable
 
     public PolygonTriangulator()
     {
-        bigRVert = new ScanEvent(0x7ffff, 0x7ffff, null);
-        bigLVert = new ScanEvent(-0x80000, -0x80000, null);
+        bigRVert = new ScanEvent(GridPoint.MaxCoordinate, GridPoint.MaxCoordinate, null);
+        bigLVert = new ScanEvent(GridPoint.MinCoordinate, GridPoint.MinCoordinate, null);
     }
 
     // Called by garbage collector.
@@ -66,7 +66,7 @@ class PolygonTriangulator : IDisposable
         triCandidates = null;
         triCandidatesCount = 0;
         nextSweepVertexIndex = 0;
-        qArray = null;
+        stack = null;
         resultCount = 0;
     }
 
@@ -101,34 +101,34 @@ class PolygonTriangulator : IDisposable
             // now we thread them together.
 
             uint i = 0;
-            uint i_pathCounter = 0;
+            uint contourCount = 0;
 
             foreach (Contour ring in polygon)
             {
-                SpanRecord ringListFirstVertex = null;
+                SpanRecord firstSpan = null;
 
                 foreach (ScanEvent v in ring)
                 {
-                    SpanRecord preNewVertex = new SpanRecord();
+                    SpanRecord span = new SpanRecord();
 
-                    preNewVertex.Event = v;
-                    if (ringListFirstVertex == null)
+                    span.Event = v;
+                    if (firstSpan == null)
                     {
                         // Empty ring.
-                        ringListFirstVertex = preNewVertex;
-                        preNewVertex.Next = preNewVertex;
-                        preNewVertex.Previous = preNewVertex;
+                        firstSpan = span;
+                        span.Next = span;
+                        span.Previous = span;
                     }
                     else
                     {
                         // ring already has vertices.
-                        preNewVertex.Next = ringListFirstVertex.Next;
-                        preNewVertex.Next.Previous = preNewVertex;
-                        preNewVertex.Previous = ringListFirstVertex;
-                        ringListFirstVertex.Next = preNewVertex;
+                        span.Next = firstSpan.Next;
+                        span.Next.Previous = span;
+                        span.Previous = firstSpan;
+                        firstSpan.Next = span;
                     }
 
-                    v.Ranges[0] = preNewVertex;
+                    v.Ranges[0] = span;
                     v.Bits = 1;
                 }
 
@@ -138,26 +138,26 @@ class PolygonTriangulator : IDisposable
                     sweepVertexArray[i++] = v;
                 }
 
-                if (i_pathCounter == 0)
-                    this.triCandidates[0] = ringListFirstVertex;
+                if (contourCount == 0)
+                    this.triCandidates[0] = firstSpan;
 
-                i_pathCounter++;
+                contourCount++;
             }
 
-            if (numSweepVertices != i || i_pathCounter <= 0 || i < 3)
+            if (numSweepVertices != i || contourCount <= 0 || i < 3)
                 throw new InternalErrorException();
 
-            uint heapSize = (i - 2) + 2 * (i_pathCounter = i_pathCounter - 1);
+            uint triangleCount = (i - 2) + 2 * (contourCount - 1);
 
-            polygon.triangles = new Triangle[heapSize];
+            polygon.triangles = new Triangle[triangleCount];
 
             BuildTriangulation(seed);
 
-            this.qArray = new ScanEvent[numSweepVertices + 1];
+            this.stack = new ScanEvent[numSweepVertices + 1];
             this.TraverseRegions();
-            this.AdjustTriCandidates();
+            this.TriangulateMonotonePolygons();
 
-            if (heapSize != resultCount)
+            if (triangleCount != resultCount)
             {
                 throw new InternalErrorException();
             }
@@ -192,22 +192,19 @@ class PolygonTriangulator : IDisposable
 
     #region Shuffle Methods
 
-    private static double Lumberjack(double sawlog)
+    private static double Log(double value)
     {
-        return Math.Log(sawlog);
+        return Math.Log(value);
     }
 
-    private static uint IFunction(int recursionConst)
+    private static uint LogStar(int n)
     {
-        uint i;
-        double z;
-
-        i = 0;
-        z = recursionConst;
+        uint i = 0;
+        double z = n;
         while (z >= 1)
         {
             i++;
-            z = Lumberjack(z);
+            z = Log(z);
         }
 
         return i - 1;
@@ -222,50 +219,45 @@ class PolygonTriangulator : IDisposable
         // randomize the order of the segments
         int originalLength = this.sweepVertexArray.GetLength(0);
 
-        int repeat;
-
-        for (repeat = 0; repeat < originalLength; repeat++)
+        for (int repeat = 0; repeat < originalLength; repeat++)
         {
-            int swapWith;
-            swapWith = rng.Next(0, originalLength);
+            int swapWith = rng.Next(0, originalLength);
             if (swapWith != repeat)
             {
-                ScanEvent vt;
-                vt = this.sweepVertexArray[repeat];
+                ScanEvent swap = this.sweepVertexArray[repeat];
                 this.sweepVertexArray[repeat] = this.sweepVertexArray[swapWith];
-                this.sweepVertexArray[swapWith] = vt;
+                this.sweepVertexArray[swapWith] = swap;
             }
         }
 
-        LinkWrapper root = SeedState(Qrandom());
+        LinkWrapper root = SeedState(NextSegment());
 
-        int i;
-        for (i = 0; i < originalLength; i++)
+        for (int i = 0; i < originalLength; i++)
         {
             ScanEvent v1 = sweepVertexArray[i];
             v1.InChain = v1.OutChain = root;
         }
 
-        uint logN = IFunction(originalLength);
+        uint logN = LogStar(originalLength);
 
-        uint n = HRandom(originalLength, 0);
+        uint n = SegmentsByPhase(originalLength, 0);
 
-        for (uint i1 = 1; i1 <= logN; i1++)
+        for (uint phase = 1; phase <= logN; phase++)
         {
-            uint hr = HRandom(originalLength, i1);
-            for (uint i0 = n + 1; i0 <= hr; i0++)
-                this.ProcessEdge(Qrandom());
+            uint phaseEnd = SegmentsByPhase(originalLength, phase);
+            for (uint i0 = n + 1; i0 <= phaseEnd; i0++)
+                this.ProcessEdge(NextSegment());
             for (uint i0 = nextSweepVertexIndex; i0 < originalLength; i0++)
             {
                 Resolve(sweepVertexArray[i0]);                // locate both end points in the query structure
             }
 
-            n = hr;
+            n = phaseEnd;
         }
 
         for (uint i0 = n + 1; i0 <= originalLength; i0++)
         {
-            this.ProcessEdge(Qrandom());
+            this.ProcessEdge(NextSegment());
         }
 
     }
@@ -329,23 +321,23 @@ class PolygonTriangulator : IDisposable
         return root;
     }
 
-    private static uint HRandom(int n, uint h)
+    private static uint SegmentsByPhase(int n, uint h)
     {
         double z = n;
         for (uint i = 0; i < h; i++)
-            z = Lumberjack(z);
+            z = Log(z);
 
         return (uint)Math.Ceiling(n / z);
     }
 
-    private ScanEvent Qrandom()
+    private ScanEvent NextSegment()
     {
         return sweepVertexArray[nextSweepVertexIndex++];
     }
 
     #endregion Shuffle Methods
 
-    #region Primary Polygon Methods
+    #region Region Methods
 
     protected void ProcessEdge(ScanEvent segment)
     {
@@ -658,40 +650,40 @@ class PolygonTriangulator : IDisposable
         parent.AsSecondary().Previous = newChild;
     }
 
-    #endregion Primary Polygon Methods
+    #endregion Region Methods
 
-    #region Machine Start Methods
+    #region Monotone Polygon Methods
 
     private void TraverseRegions()
     {
-        VertexRing node2 = null;
+        VertexRing start = null;
 
-        VertexRing fetch = this.rings;
+        VertexRing region = this.rings;
 
         do
         {
-            if (IsTriRegion(fetch))
+            if (IsTriRegion(region))
             {
-                node2 = fetch;
+                start = region;
                 break;
             }
-            fetch = fetch.NextRing;
+            region = region.NextRing;
         }
-        while (fetch != this.rings);
+        while (region != this.rings);
 
-        if (node2 == null)
+        if (start == null)
         {
             throw new InternalErrorException();
         }
 
         triCandidatesCount = 1;
-        if (node2.Upper != null)
+        if (start.Upper != null)
         {
-            Traverse(0, node2, node2.Upper, Side.Upper);
+            Traverse(0, start, start.Upper, Side.Upper);
             return;
         }
 
-        Traverse(0, node2, node2.Previous, Side.Lower);
+        Traverse(0, start, start.Previous, Side.Lower);
     }
 
     private static bool IsTriRegion(VertexRing region)
@@ -749,10 +741,10 @@ class PolygonTriangulator : IDisposable
     private void Traverse(uint chain, VertexRing region, VertexRing from, Side side)
     {
         System.Runtime.CompilerServices.RuntimeHelpers.EnsureSufficientExecutionStack();
-        if (region == null || region.IsHole)
+        if (region == null || region.Visited)
             return;
 
-        region.IsHole = true;
+        region.Visited = true;
 
         if (region.Upper == null && region.Lower == null)
         {
@@ -1002,128 +994,128 @@ class PolygonTriangulator : IDisposable
         this.Traverse(otherChain, region.Upper, region, Side.Lower);
     }
 
-    private void AdjustTriCandidates()
+    private void TriangulateMonotonePolygons()
     {
         for (uint i = 0; i < triCandidatesCount; i++)
         {
             SpanRecord top = triCandidates[i];
-            ScanEvent convert = top.Event;
-            bool sweep_first = false;
+            ScanEvent first = top.Event;
+            bool visited = false;
 
-            GridPoint convert_min;
-            GridPoint convert_max = convert_min = convert.Point;
+            GridPoint min;
+            GridPoint max = min = first.Point;
 
             top.IsMarked = true;
 
-            uint half = 1;
+            uint count = 1;
 
             SpanRecord end = top.Previous;
-            while (end.Event != convert)
+            while (end.Event != first)
             {
-                ScanEvent vert_v1 = end.Event;
+                ScanEvent vertex = end.Event;
                 if (end.IsMarked)
                 {
-                    sweep_first = true;
+                    visited = true;
                     break;
                 }
 
                 end.IsMarked = true;
-                if (GridPoint.Compare(vert_v1.Point, convert_max) > 0)
+                if (GridPoint.Compare(vertex.Point, max) > 0)
                 {
-                    convert_max = vert_v1.Point;
+                    max = vertex.Point;
                     top = end;
                 }
-                if (GridPoint.Compare(vert_v1.Point, convert_min) < 0)
-                    convert_min = vert_v1.Point;
+                if (GridPoint.Compare(vertex.Point, min) < 0)
+                    min = vertex.Point;
                 end = end.Previous;
-                half++;
+                count++;
             }
-            if (!sweep_first)
+            if (!visited)
             {
-                if (half == 3)
+                if (count == 3)
                     AddTriangle(end.Event, end.Previous.Event, end.Next.Event);
                 else
-                    AdjustTriCandidates(top, top.Previous.Event.Point.Equals(convert_min) ? Direction.Previous : Direction.Next);
+                    TriangulateMonotonePolygon(top, top.Previous.Event.Point.Equals(min) ? Direction.Previous : Direction.Next);
             }
         }
     }
 
-    private void AdjustTriCandidates(SpanRecord top, Direction direction)
+    private void TriangulateMonotonePolygon(SpanRecord top, Direction direction)
     {
-        SpanRecord rLoop = (direction == Direction.Next) ? top.Next : top;
-        ScanEvent rInitLeft = rLoop.Event;
+        SpanRecord span = (direction == Direction.Next) ? top.Next : top;
+        ScanEvent stop = span.Event;
 
-        rLoop = rLoop.Previous;
-        qArray[0] = rLoop.Event;
-        rLoop = rLoop.Previous;
-        qArray[1] = rLoop.Event;
+        span = span.Previous;
+        stack[0] = span.Event;
+        span = span.Previous;
+        stack[1] = span.Event;
 
-        SpanRecord cursor = rLoop.Previous;
-        ScanEvent rn = cursor.Event;
+        SpanRecord cursor = span.Previous;
+        ScanEvent next = cursor.Event;
 
-        uint polyCountTile = 1;
+        uint stackTop = 1;
 
-        while (rn != rInitLeft || polyCountTile > 1)
+        while (next != stop || stackTop > 1)
         {
-            if (polyCountTile > 0)
+            if (stackTop > 0)
             {
-                ScanEvent stackTopRing = qArray[polyCountTile - 1];
-                ScanEvent rnBuf = qArray[polyCountTile];
+                ScanEvent below = stack[stackTop - 1];
+                ScanEvent last = stack[stackTop];
 
-                if (Cross2DAt(stackTopRing.Point, rnBuf.Point, rn.Point) < 0)
+                if (Cross2DAt(below.Point, last.Point, next.Point) < 0)
                 {
-                    AddTriangle(stackTopRing, rnBuf, rn);
-                    polyCountTile--;
+                    AddTriangle(below, last, next);
+                    stackTop--;
                 }
                 else
                 {
-                    qArray[++polyCountTile] = rn;
+                    stack[++stackTop] = next;
                     cursor = cursor.Previous;
-                    rn = cursor.Event;
+                    next = cursor.Event;
                 }
             }
             else
             {
-                qArray[++polyCountTile] = rn;
+                stack[++stackTop] = next;
                 cursor = cursor.Previous;
-                rn = cursor.Event;
+                next = cursor.Event;
             }
         }
 
-        AddTriangle(qArray[polyCountTile - 1], qArray[polyCountTile], rn);
+        AddTriangle(stack[stackTop - 1], stack[stackTop], next);
     }
 
-    private static void FixNodes(VertexRing k_node,
-                                 VertexRing new_node,
-                                 ref VertexRing other,
-                                 LinkType dType)
+    private static void FixNodes(VertexRing current,
+                                 VertexRing right,
+                                 ref VertexRing pending,
+                                 LinkType linkType)
     {
-        if (other != null)
+        if (pending != null)
         {
-            if (dType == LinkType.Primary)
+            if (linkType == LinkType.Primary)
             {
-                new_node.Upper = k_node.Lower;
-                k_node.Lower = null;
-                new_node.Lower = other;
-                k_node.Upper.Previous = k_node;
-                new_node.Upper.Previous = new_node.Lower.Previous = new_node;
+                right.Upper = current.Lower;
+                current.Lower = null;
+                right.Lower = pending;
+                current.Upper.Previous = current;
+                right.Upper.Previous = right.Lower.Previous = right;
             }
             else
             {
-                new_node.Lower = null;
-                new_node.Upper = k_node.Lower;
-                k_node.Lower = k_node.Upper;
-                k_node.Upper = other;
-                k_node.Upper.Previous = k_node.Lower.Previous = k_node;
-                new_node.Upper.Previous = new_node;
+                right.Lower = null;
+                right.Upper = current.Lower;
+                current.Lower = current.Upper;
+                current.Upper = pending;
+                current.Upper.Previous = current.Lower.Previous = current;
+                right.Upper.Previous = right;
             }
-            other = null;
+            pending = null;
             return;
         }
 
-        new_node.Upper = k_node.Lower;
-        k_node.Lower = new_node.Lower = null;
-        new_node.Upper.Previous = new_node;
+        right.Upper = current.Lower;
+        current.Lower = right.Lower = null;
+        right.Upper.Previous = right;
     }
 
     private static void FixUpperNeighbor(VertexRing current, VertexRing right, GridPoint point)
@@ -1263,7 +1255,7 @@ class PolygonTriangulator : IDisposable
         throw new InternalErrorException();
     }
 
-    #endregion Machine Start Methods
+    #endregion Monotone Polygon Methods
 
     private enum Direction
     {

@@ -200,10 +200,10 @@ internal class Region : IEnumerable
             region.ExpandBounds(ref min, ref max);
     }
 
-    public void ApplyFillRule(int maxCoordBits)
+    public void Triangulate(int seed)
     {
         foreach (Polygon region in this)
-            region.ApplyFillRule(maxCoordBits);
+            region.Triangulate(seed);
     }
 
     public void ClearTriangles()

@@ -57,7 +57,7 @@ namespace AllaDex.PolyBoolean.c20
                     try
                     {
                         if (triangulateResultRegion)
-                            resultSet.ApplyFillRule(-1);
+                            resultSet.Triangulate(-1);
 
                         object res = regionBuilder.CreateNewRegion();
                         foreach (Polygon polygon in resultSet)
