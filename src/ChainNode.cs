@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 class ChainNode : SweepEvent
 {
-    public readonly bool IsHole;
+    public readonly bool IsSubject;
     public bool visited;
     public Stage Kind;
     public EdgeNode Upper;
@@ -18,25 +18,25 @@ class ChainNode : SweepEvent
     }
 
     public ChainNode(int x, int y,
-                    object d, bool m)
-        : base(x, y, d)
+                    object data, bool isSubject)
+        : base(x, y, data)
     {
-        this.IsHole = m;
+        this.IsSubject = isSubject;
         visited = false;
         this.Kind = Stage.Sixth;
     }
 
-    public bool CollectRegion(List<EdgeNode> tri, ref EdgeNode acc)
+    public bool BuildEdgeRing(List<EdgeNode> ring, ref EdgeNode edges)
     {
         if (this.Upper == null && this.Lower == null)
             return false;
 
-        EdgeNode buf;
+        EdgeNode start;
 
         if (this.Upper == null)
-            buf = this.Lower;
+            start = this.Lower;
         else if (this.Lower == null)
-            buf = this.Upper;
+            start = this.Upper;
         else
         {
             if (this.Lower.NextEdge == this.Upper
@@ -46,66 +46,66 @@ class ChainNode : SweepEvent
 
                 return false;
             }
-            buf = this.Upper;
+            start = this.Upper;
         }
 
-        if (buf.IsDone())
+        if (start.IsDone())
             return true;
 
         // Refer to ring
-        EdgeNode cycle = buf;
-        SweepEvent p_Buffer_cycle;
-        EdgeNode into;
+        EdgeNode cycle = start;
+        SweepEvent otherEnd;
+        EdgeNode following;
 
         do
         {
             if (cycle.IsLeft())
-                p_Buffer_cycle = cycle.Edge.End();
+                otherEnd = cycle.Edge.Previous();
             else
-                p_Buffer_cycle = cycle.Edge.Start();
+                otherEnd = cycle.Edge.Next();
 
-            cycle.Vector.SetFromPoints(Point, p_Buffer_cycle.Point);
-            cycle.SetFlip(cycle.Edge.IsHole);
+            cycle.Vector.SetFromPoints(Point, otherEnd.Point);
+            cycle.SetSubject(cycle.Edge.IsSubject);
 
-            tri.Add(cycle);
-            into = cycle.NextEdge;
-            cycle = into;
-        } while (into != buf);
+            ring.Add(cycle);
+            following = cycle.NextEdge;
+            cycle = following;
+        } while (following != start);
 
-        tri.Sort(buf);
+        ring.Sort(start);
 
-        buf = tri[0];
+        start = ring[0];
 
-        (buf.NextEdge = buf.PrevEdge = buf).MarkDone();
+        (start.NextEdge = start.PrevEdge = start).MarkDone();
 
-        EdgeNode back = buf;
-        EdgeNode fail = null;
+        EdgeNode first = start;
+        EdgeNode head = null;
 
-        for (int i = 1; i < tri.Count; i++)
+        for (int i = 1; i < ring.Count; i++)
         {
-            EdgeNode tri_i = tri[i];
-            tri_i.PrevEdge = buf.PrevEdge;
-            tri_i.PrevEdge.NextEdge = tri_i;
-            tri_i.NextEdge = buf;
-            buf.PrevEdge = tri_i;
-            tri_i.MarkDone();
+            EdgeNode current = ring[i];
+            current.PrevEdge = start.PrevEdge;
+            current.PrevEdge.NextEdge = current;
+            current.NextEdge = start;
+            start.PrevEdge = current;
+            current.MarkDone();
 
-            if (fail == null && !back.Vector.IsSameDirection(tri_i.Vector))
-                fail = tri_i;
+            if (head == null && !first.Vector.IsSameDirection(current.Vector))
+                head = current;
         }
 
-        fail.NextNode = acc;
-        acc = fail;
+        head.NextNode = edges;
+        edges = head;
 
         EdgeNode runStart = null;
         int runLength = 0;
         int leftCount = 0;
-        EdgeNode edge = fail;
+        EdgeNode edge = head;
 
         do
         {
             EdgeNode next = edge.NextEdge;
-            bool same = edge.Edge.IsHole == next.Edge.IsHole && edge.Vector.IsSameDirection(next.Vector);
+            bool same = edge.Edge.IsSubject == next.Edge.IsSubject && edge.Vector.IsSameDirection(next.Vector);
 
             if (same && runStart == null && edge.IsLeft())
                 runStart = edge;
@@ -133,19 +133,19 @@ class ChainNode : SweepEvent
             }
 
             edge = next;
-        } while (edge != fail);
+        } while (edge != head);
 
-        tri.Clear();
+        ring.Clear();
 
         return true;
     }
 
-    public ChainNode Start()
+    public ChainNode Next()
     {
         return (ChainNode)NextEvent;
     }
 
-    public ChainNode End()
+    public ChainNode Previous()
     {
         return (ChainNode)PreviousEvent;
     }

@@ -7,7 +7,7 @@ using AllaDex.PolyBoolean.c20;
 /// </summary>
 internal class Polygon: IEnumerable
 {
-    uint handle;
+    uint version;
     int contourCount;
     Contour contours;
     internal Region region;
@@ -54,27 +54,27 @@ internal class Polygon: IEnumerable
     /// <returns>Cloned polygon that consist of copies of polygon's contours.</returns>
     public Polygon CloneAs(PolygonSource source)
     {
-        Polygon lhs = new Polygon();
+        Polygon copy = new Polygon();
 
         try
         {
-            foreach (Contour rhs in this)
+            foreach (Contour contour in this)
             {
-                Contour c = rhs.CloneAs(source);
-                lhs.LinkContour(c);
+                Contour c = contour.CloneAs(source);
+                copy.LinkContour(c);
             }
 
-            return lhs;
+            return copy;
         }
         catch (AllaDex.PolyBoolean.c20.Exception)
         {
-            lhs.ReleaseContours();
+            copy.ReleaseContours();
             throw;
         }
         finally
         {
             if (source != PolygonSource.None)
-                TouchContours();
+                ResetVertexLinks();
         }
     }
 
@@ -195,13 +195,13 @@ internal class Polygon: IEnumerable
 
     internal void IncrementVersion()
     {
-        if (handle == uint.MaxValue)
-            handle = 0;
+        if (version == uint.MaxValue)
+            version = 0;
         else
-            ++handle;
+            ++version;
     }
 
-    internal void TouchContours()
+    internal void ResetVertexLinks()
     {
         foreach (Contour contour in this)
         {
@@ -222,7 +222,7 @@ internal class Polygon: IEnumerable
         /// </summary>
         /// <param name="polygon">Polygon that contains contours.</param>
         public PolygonEnumerator(Polygon polygon)
-            : base(polygon.handle)
+            : base(polygon.version)
         {
             this.polygon = polygon;
             current = null;
@@ -241,7 +241,7 @@ internal class Polygon: IEnumerable
 
         bool IEnumerator.MoveNext()
         {
-            CheckVersion(polygon.handle);
+            CheckVersion(polygon.version);
 
             if (state != EnumState.Finished)
             {
@@ -269,7 +269,7 @@ internal class Polygon: IEnumerable
 
         void IEnumerator.Reset()
         {
-            CheckVersion(polygon.handle);
+            CheckVersion(polygon.version);
 
             state = EnumState.NotStarted;
             current = null;

@@ -83,7 +83,7 @@ internal class PolygonClipper {
     Contour next;
     do {
       foreach (ChainNode node in contour) {
-        if (node.CollectRegion(buffer, ref edges))
+        if (node.BuildEdgeRing(buffer, ref edges))
           contour.State(Contour.ContourState.Excluded);
       }
       next = contour.tailContour;
@@ -151,7 +151,7 @@ internal class PolygonClipper {
     if (node.Lower != null)
       edge = node.Lower;
     else {
-      start = node.Start();
+      start = node.Next();
       if (start.Upper != null)
         edge = start.Upper;
     }
@@ -160,7 +160,7 @@ internal class PolygonClipper {
         return;
     }
 
-    Stage stage = node.End().Kind;
+    Stage stage = node.Previous().Kind;
     if (stage == Stage.Sixth || stage == Stage.Fifth) {
       if (ContainsPoint(((SweepEvent)node).Point, region))
         stage = Stage.First;
@@ -175,7 +175,7 @@ internal class PolygonClipper {
     EdgeNode candidate;
 
     for (candidate = edge.NextEdge; candidate != edge; candidate = candidate.NextEdge) {
-      if (candidate.ResolveEdge().Kind != Stage.Fifth && candidate.IsFlip() != edge.IsFlip()) {
+      if (candidate.ResolveEdge().Kind != Stage.Fifth && candidate.IsSubject() != edge.IsSubject()) {
         next = candidate;
         break;
       }
@@ -188,7 +188,7 @@ internal class PolygonClipper {
     EdgeNode other;
 
     for (other = edge.PrevEdge; other != edge; other = other.PrevEdge) {
-      if (other.ResolveEdge().Kind != Stage.Fifth && other.IsFlip() != edge.IsFlip()) {
+      if (other.ResolveEdge().Kind != Stage.Fifth && other.IsSubject() != edge.IsSubject()) {
         previous = other;
         break;
       }
@@ -219,8 +219,8 @@ internal class PolygonClipper {
       stage = Stage.Third;
 
       if (second.IsLeft()) {
-        secondNode = second.Edge.End();
-        firstNode = first.Edge.End();
+        secondNode = second.Edge.Previous();
+        firstNode = first.Edge.Previous();
       }
       else {
         secondNode = second.Edge;
@@ -231,12 +231,12 @@ internal class PolygonClipper {
       stage = Stage.Fourth;
 
       if (second.IsLeft()) {
-        secondNode = second.Edge.End();
+        secondNode = second.Edge.Previous();
         firstNode = first.Edge;
       }
       else {
         secondNode = second.Edge;
-        firstNode = first.Edge.End();
+        firstNode = first.Edge.Previous();
       }
     }
 
@@ -282,7 +282,7 @@ internal class PolygonClipper {
       if (side == Side.Left)
         TraceChain(ref contour, edgeSelectors[index], side, source, node);
       else
-        TraceChain(ref contour, edgeSelectors[index], side, source, node.Start());
+        TraceChain(ref contour, edgeSelectors[index], side, source, node.Next());
 
       if (contour.Simplify()) {
         AddToOutput(contour, result, ref pending);
@@ -319,7 +319,7 @@ internal class PolygonClipper {
     if (side == Side.Left)
       marker = start;
     else
-      marker = start.End();
+      marker = start.Previous();
 
     Side direction = side;
 
@@ -334,14 +334,14 @@ internal class PolygonClipper {
       }
       ChainNode following;
       if (direction == Side.Left)
-        following = current.Start();
+        following = current.Next();
       else
-        following = current.End();
+        following = current.Previous();
       current = NextChain(ref direction, selector, following);
       if (direction == Side.Left)
         marker = current;
       else
-        marker = current.End();
+        marker = current.Previous();
     } while (!marker.visited);
   }
   private static ChainNode NextChain(ref Side side, EdgeSelector selector, ChainNode node) {
@@ -392,7 +392,7 @@ internal class PolygonClipper {
   }
   private static Boolean SelectDifference(ref Side side, ChainNode node) {
     Stage stage = node.Kind;
-    if (node.IsHole) {
+    if (node.IsSubject) {
       if (stage == Stage.Second || stage == Stage.Fourth) {
         side = Side.Left;
         return true;
@@ -407,7 +407,7 @@ internal class PolygonClipper {
   }
   private static Boolean SelectReverseDifference(ref Side side, ChainNode node) {
     Stage stage = node.Kind;
-    if (node.IsHole) {
+    if (node.IsSubject) {
       if (stage == Stage.First || stage == Stage.Fourth) {
         side = Side.Right;
         return true;
@@ -537,7 +537,7 @@ internal class EdgeNode : System.Collections.Generic.IComparer<EdgeNode> {
 
   private const Byte DoneFlag = 2;
 
-  private const Byte FlipFlag = 4;
+  private const Byte SubjectFlag = 4;
   public EdgeNode PrevEdge;
   public EdgeNode NextEdge;
   public EdgeNode NextNode;
@@ -552,7 +552,7 @@ internal class EdgeNode : System.Collections.Generic.IComparer<EdgeNode> {
   }
   public EdgeNode(Boolean left) {
     if (left) {
-      this.Flags = 1;
+      this.Flags = LeftFlag;
     }
     else {
       this.Flags = 0;
@@ -570,7 +570,7 @@ internal class EdgeNode : System.Collections.Generic.IComparer<EdgeNode> {
   public ChainNode ResolveEdge() {
     if (!this.IsLeft())
       return this.Edge;
-    return this.Edge.End();
+    return this.Edge.Previous();
   }
   public void MarkDone() {
     this.Flags |= DoneFlag;
@@ -578,11 +578,11 @@ internal class EdgeNode : System.Collections.Generic.IComparer<EdgeNode> {
   public Boolean IsDone() {
     return (this.Flags&DoneFlag) != 0;
   }
-  public void SetFlip(Boolean value) {
-    this.SetFlag(value, FlipFlag);
+  public void SetSubject(Boolean value) {
+    this.SetFlag(value, SubjectFlag);
   }
-  public Boolean IsFlip() {
-    return (this.Flags&FlipFlag) != 0;
+  public Boolean IsSubject() {
+    return (this.Flags&SubjectFlag) != 0;
   }
   Int32 IComparer<EdgeNode>.Compare(EdgeNode first, EdgeNode second) {
     return CompareEdges(first, second);
@@ -593,8 +593,8 @@ internal class EdgeNode : System.Collections.Generic.IComparer<EdgeNode> {
     int angle = first.Vector.CompareAngle(second.Vector);
     if (angle != 0)
       return angle;
-    if (first.Edge.IsHole != second.Edge.IsHole) {
-      if (!first.Edge.IsHole) {
+    if (first.Edge.IsSubject != second.Edge.IsSubject) {
+      if (!first.Edge.IsSubject) {
         return 1;
       }
       return -1;

@@ -131,85 +131,85 @@ internal class Region : IEnumerable
     /// <summary>
     /// Adds polygon to the Region instance.
     /// </summary>
-    /// <param name="region">Polygon that will be added.</param>
-    public void AddPolygon(Polygon region)
+    /// <param name="polygon">Polygon that will be added.</param>
+    public void AddPolygon(Polygon polygon)
     {
-        LinkPolygon(region);
+        LinkPolygon(polygon);
         IncrementVersion();
     }
 
-    internal void LinkPolygon(Polygon region)
+    internal void LinkPolygon(Polygon polygon)
     {
-        if (null != region.region)
+        if (null != polygon.region)
             throw new InvalidArgumentException("Polygon already added to Region.");
 
-        if (region != null)
+        if (polygon != null)
         {
             if (headPolygon == null)
-                headPolygon = region;
+                headPolygon = polygon;
             else
             {
-                region.previousPolygon = headPolygon.previousPolygon;
-                region.previousPolygon.nextPolygon = region;
-                region.nextPolygon = headPolygon;
-                headPolygon.previousPolygon = region;
+                polygon.previousPolygon = headPolygon.previousPolygon;
+                polygon.previousPolygon.nextPolygon = polygon;
+                polygon.nextPolygon = headPolygon;
+                headPolygon.previousPolygon = polygon;
             }
         }
 
-        region.region = this;
+        polygon.region = this;
         ++numPolygons;
     }
 
     /// <summary>
     /// Removes specified polygon if presented in instance of the Region class.
     /// </summary>
-    /// <param name="region">Polygon to be removed from set.</param>
-    public void RemovePolygon(Polygon region)
+    /// <param name="polygon">Polygon to be removed from set.</param>
+    public void RemovePolygon(Polygon polygon)
     {
-        if (this != region.OwnerRegion())
+        if (this != polygon.OwnerRegion())
             throw new InvalidArgumentException("Polygon does not belongs this region.");
 
-        UnlinkPolygon(region);
+        UnlinkPolygon(polygon);
         IncrementVersion();
     }
 
-    internal void UnlinkPolygon(Polygon region)
+    internal void UnlinkPolygon(Polygon polygon)
     {
-        if (region == headPolygon)
-            headPolygon = region.nextPolygon;
+        if (polygon == headPolygon)
+            headPolygon = polygon.nextPolygon;
 
-        if (region == headPolygon)
+        if (polygon == headPolygon)
             headPolygon = null;
         else
         {
-            region.previousPolygon.nextPolygon = region.nextPolygon;
-            region.nextPolygon.previousPolygon = region.previousPolygon;
+            polygon.previousPolygon.nextPolygon = polygon.nextPolygon;
+            polygon.nextPolygon.previousPolygon = polygon.previousPolygon;
 
-            region.previousPolygon = region;
-            region.nextPolygon = region;
+            polygon.previousPolygon = polygon;
+            polygon.nextPolygon = polygon;
         }
 
-        region.region = null;
+        polygon.region = null;
 
         --numPolygons;
     }
 
     public void ExpandBounds(ref GridPoint min, ref GridPoint max)
     {
-        foreach (Polygon region in this)
-            region.ExpandBounds(ref min, ref max);
+        foreach (Polygon polygon in this)
+            polygon.ExpandBounds(ref min, ref max);
     }
 
     public void Triangulate(int seed)
     {
-        foreach (Polygon region in this)
-            region.Triangulate(seed);
+        foreach (Polygon polygon in this)
+            polygon.Triangulate(seed);
     }
 
     public void ClearTriangles()
     {
-        foreach (Polygon region in this)
-            region.ClearTriangles();
+        foreach (Polygon polygon in this)
+            polygon.ClearTriangles();
     }
 
     public Region CloneAs(PolygonSource source)
@@ -218,9 +218,9 @@ internal class Region : IEnumerable
 
         try
         {
-            foreach (Polygon region in this)
+            foreach (Polygon polygon in this)
             {
-                Polygon copy = region.CloneAs(source);
+                Polygon copy = polygon.CloneAs(source);
                 result.LinkPolygon(copy);
             }
 
@@ -245,22 +245,22 @@ internal class Region : IEnumerable
         else
         {
             holder = null;
-            Polygon existed_holders = headPolygon;
-            Polygon next_holder;
+            Polygon candidate = headPolygon;
+            Polygon next;
 
-            if (existed_holders == null)
+            if (candidate == null)
                 throw new InvalidArgumentException();
 
             do
             {
-                if (contour.IsInside(existed_holders.FirstContour()))
-                    if (holder == null || existed_holders.FirstContour().IsInside(holder.FirstContour()))
-                        holder = existed_holders;
+                if (contour.IsInside(candidate.FirstContour()))
+                    if (holder == null || candidate.FirstContour().IsInside(holder.FirstContour()))
+                        holder = candidate;
 
-                next_holder = existed_holders.nextPolygon;
-                existed_holders = next_holder;
+                next = candidate.nextPolygon;
+                candidate = next;
             }
-            while (next_holder != headPolygon);
+            while (next != headPolygon);
 
             if (holder == null)
                 throw new InvalidArgumentException();

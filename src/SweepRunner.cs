@@ -22,7 +22,7 @@ internal class SweepRunner : IntersectionSweep
                 contour.AppendContour(ref previous);
                 foreach (ChainNode chain in contour)
                 {
-                    this.AddSegment(chain, chain.Start());
+                    this.AddSegment(chain, chain.Next());
                 }
             }
         }
@@ -31,7 +31,7 @@ internal class SweepRunner : IntersectionSweep
     protected override global::SweepEvent CreateNode(int x, int y, global::SweepEvent source)
     {
         ChainNode chain = (ChainNode)source;
-        PolygonSource side = chain.IsHole ? PolygonSource.Subject : PolygonSource.Clip;
+        PolygonSource side = chain.IsSubject ? PolygonSource.Subject : PolygonSource.Clip;
         return (ChainNode)global::SweepEvent.Create(side, x, y, null);
     }
     protected override void InitializeNode(global::SweepEvent vertex, ref object head)
