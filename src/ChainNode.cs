@@ -55,7 +55,6 @@ class ChainNode : SweepEvent
         // Refer to ring
         EdgeNode cycle = start;
         SweepEvent otherEnd;
-        EdgeNode following;
 
         do
         {
@@ -68,9 +67,8 @@ class ChainNode : SweepEvent
             cycle.SetSubject(cycle.Edge.IsSubject);
 
             ring.Add(cycle);
-            following = cycle.NextEdge;
-            cycle = following;
-        } while (following != start);
+            cycle = cycle.NextEdge;
+        } while (cycle != start);
 
         ring.Sort(start);
 

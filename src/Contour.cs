@@ -54,8 +54,8 @@ internal abstract class Contour : IEnumerable<SweepEvent>
         if (source == PolygonSource.Subject)
             flags |= (byte)ContourFlags.SubjectFlag;
 
-        minBounds.X = minBounds.Y = 524287;
-        maxBounds.X = maxBounds.Y = -524288;
+        minBounds.X = minBounds.Y = GridPoint.MaxCoordinate;
+        maxBounds.X = maxBounds.Y = GridPoint.MinCoordinate;
         vertexCount = 0;
     }
 
@@ -102,14 +102,12 @@ internal abstract class Contour : IEnumerable<SweepEvent>
     internal void ResetVertexLinks()
     {
         SweepEvent vertex = headVertex;
-        SweepEvent next;
         do
         {
             vertex.Payload = null;
-            next = vertex.NextEvent;
-            vertex = next;
+            vertex = vertex.NextEvent;
         }
-        while (next != headVertex);
+        while (vertex != headVertex);
     }
 
     public Contour CloneAs(PolygonSource source)
@@ -119,14 +117,12 @@ internal abstract class Contour : IEnumerable<SweepEvent>
 
         try
         {
-            SweepEvent next;
             do
             {
                 ContourVertexAppender.AddVertexOrCreate(ref result, source, vertex.XCoordinate(), vertex.YCoordinate(), vertex.Data);
-                next = vertex.NextEvent;
-                vertex = next;
+                vertex = vertex.NextEvent;
             }
-            while (next != headVertex);
+            while (vertex != headVertex);
 
             result.vertexCount = vertexCount;
             result.flags = flags;
@@ -244,10 +240,9 @@ internal abstract class Contour : IEnumerable<SweepEvent>
         {
             area += (long)(previous.XCoordinate() - current.XCoordinate()) * (long)(previous.YCoordinate() + current.YCoordinate());
             previous = current;
-            next = current.NextEvent;
-            current = next;
+            current = current.NextEvent;
         }
-        while (next != headVertex);
+        while (current != headVertex);
 
         if (area == 0L)
             return false;
@@ -333,9 +328,8 @@ internal abstract class Contour : IEnumerable<SweepEvent>
 
     internal bool IsInside(Contour other)
     {
-        Contour self = this;
-        if (other != null && BoundsWithin(self, other))
-            return other.ContainsPoint(self.headVertex.Point);
+        if (other != null && BoundsWithin(this, other))
+            return other.ContainsPoint(this.headVertex.Point);
 
         return false;
     }

@@ -46,6 +46,6 @@ internal struct GridPoint
     }
     public bool IsValid()
     {
-        return GridPoint.MinCoordinate <= this.X && this.X <= 524287 && GridPoint.MinCoordinate <= this.Y && this.Y <= 524287;
+        return GridPoint.MinCoordinate <= this.X && this.X <= GridPoint.MaxCoordinate && GridPoint.MinCoordinate <= this.Y && this.Y <= GridPoint.MaxCoordinate;
     }
 }

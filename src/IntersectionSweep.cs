@@ -51,8 +51,7 @@ internal abstract class IntersectionSweep
         sbyte yRounding;
         if (second != first && second != this.activeSegments.Sentinel() && first != this.activeSegments.Sentinel() && IntersectionSweep.Segment.Intersect(first, second, out x, out xRounding, out y, out yRounding))
         {
-            int id;
-            this.nextEventId = (id = this.nextEventId) + 1;
+            int id = this.nextEventId++;
             IntersectionSweep.SweepEvent intersection = IntersectionSweep.SweepEvent.CreateIntersection(id, x, xRounding, y, yRounding, first, second);
             this.queue.Push(intersection, true);
         }
@@ -108,9 +107,8 @@ internal abstract class IntersectionSweep
         IntersectionSweep.Node current = crossings.First();
         while (current.Key < leftY)
         {
-            IntersectionSweep.Node next = current.Next;
-            current = next;
-            if (next == crossings.Head())
+            current = current.Next;
+            if (current == crossings.Head())
             {
                 return;
             }
@@ -158,12 +156,10 @@ internal abstract class IntersectionSweep
     public void AddSegment(global::SweepEvent start, global::SweepEvent end)
     {
         IntersectionSweep.Segment segment = new IntersectionSweep.Segment(start, end);
-        int insertId;
-        this.nextEventId = (insertId = this.nextEventId) + 1;
+        int insertId = this.nextEventId++;
         IntersectionSweep.SweepEvent sweepEvent = IntersectionSweep.SweepEvent.CreateInsert(insertId, segment);
         this.queue.Push(sweepEvent, false);
-        int removeId;
-        this.nextEventId = (removeId = this.nextEventId) + 1;
+        int removeId = this.nextEventId++;
         sweepEvent = IntersectionSweep.SweepEvent.CreateRemove(removeId, segment);
         this.queue.Push(sweepEvent, false);
     }
@@ -194,7 +190,7 @@ internal abstract class IntersectionSweep
 
             foreach (IntersectionSweep.SweepEvent item in batch)
             {
-                crossings.Insert2(item.Y());
+                crossings.Insert(item.Y());
             }
             int x = batch[0].X();
             foreach (IntersectionSweep.Segment segment in active)
@@ -269,14 +265,13 @@ internal abstract class IntersectionSweep
         }
         public bool IsBelow(IntersectionSweep.Segment other)
         {
-            IntersectionSweep.Segment self = this;
             int otherStartX = other.StartX();
             long dx = (long)other.EndX() - (long)otherStartX;
             if (dx != 0L)
             {
                 int otherStartY = other.StartY();
-                long lineY = dx * (long)otherStartY + (long)((long)other.EndY() - (long)otherStartY) * (long)((long)self.StartX() - (long)otherStartX);
-                long difference = dx * (long)self.StartY() - lineY;
+                long lineY = dx * otherStartY + ((long)other.EndY() - otherStartY) * ((long)this.StartX() - otherStartX);
+                long difference = dx * this.StartY() - lineY;
                 if (difference > 0L)
                 {
                     return true;
@@ -285,19 +280,18 @@ internal abstract class IntersectionSweep
                 {
                     return false;
                 }
-                return self.HasGreaterSlope(other);
+                return this.HasGreaterSlope(other);
             }
             else
             {
-                return self.StartY() >= other.EndY();
+                return this.StartY() >= other.EndY();
             }
         }
         public void GetXRange(int x, out int leftY, out int rightY)
         {
-            IntersectionSweep.Segment self = this;
             if (this.StartX() == x)
             {
-                leftY = self.StartY();
+                leftY = this.StartY();
             }
             else
             {
@@ -328,8 +322,8 @@ internal abstract class IntersectionSweep
         }
         private bool HasGreaterSlope(IntersectionSweep.Segment other)
         {
-            long ownRise = (long)((long)this.EndY() - (long)this.StartY()) * (long)((long)other.EndX() - (long)other.StartX());
-            long otherRise = (long)((long)this.EndX() - (long)this.StartX()) * (long)((long)other.EndY() - (long)other.StartY());
+            long ownRise = ((long)this.EndY() - this.StartY()) * ((long)other.EndX() - other.StartX());
+            long otherRise = ((long)this.EndX() - this.StartX()) * ((long)other.EndY() - other.StartY());
             long difference = ownRise - otherRise;
             return difference > 0L;
         }
@@ -341,7 +335,7 @@ internal abstract class IntersectionSweep
             int x2 = this.EndX();
             int y2 = this.EndY();
             long denominator = (long)(x2 - x1) * 2L;
-            long numerator = denominator * (long)y1 + (doubledX - (long)((long)2 * (long)x1)) * (long)(y2 - y1);
+            long numerator = denominator * (long)y1 + (doubledX - 2L * x1) * (long)(y2 - y1);
             int y;
             sbyte rounding;
             IntersectionSweep.Segment.RoundDivide(numerator, denominator, out y, out rounding);
@@ -354,18 +348,18 @@ internal abstract class IntersectionSweep
             long offset = dx2 * (long)(y3 - y1) - dy2 * (long)(x3 - x1);
             int dx1 = x1 - x2;
             int dy1 = y1 - y2;
-            long denominator = dy2 * (long)dx1 - (long)((long)dx2 * (long)dy1);
+            long denominator = dy2 * dx1 - dx2 * dy1;
             if (denominator > 0L)
             {
                 xDenominator = (yDenominator = denominator);
-                xNumerator = denominator * (long)x1 - (long)((long)offset * (long)dx1);
-                yNumerator = denominator * (long)y1 - (long)((long)offset * (long)dy1);
+                xNumerator = denominator * x1 - offset * dx1;
+                yNumerator = denominator * y1 - offset * dy1;
             }
             else
             {
                 xDenominator = (yDenominator = -denominator);
-                xNumerator = -denominator * (long)x1 + (long)((long)offset * (long)dx1);
-                yNumerator = -denominator * (long)y1 + (long)((long)offset * (long)dy1);
+                xNumerator = -denominator * x1 + offset * dx1;
+                yNumerator = -denominator * y1 + offset * dy1;
             }
             return IntersectionSweep.Segment.IsBeforePoint(xNumerator, xDenominator, yNumerator, yDenominator, x2, y2) && IntersectionSweep.Segment.IsBeforePoint(xNumerator, xDenominator, yNumerator, yDenominator, x4, y4) && IntersectionSweep.Segment.IsAfterPoint(xNumerator, xDenominator, yNumerator, yDenominator, x1, y1) && IntersectionSweep.Segment.IsAfterPoint(xNumerator, xDenominator, yNumerator, yDenominator, x3, y3);
         }
@@ -569,19 +563,18 @@ internal abstract class IntersectionSweep
         }
         public int CompareTo(IntersectionSweep.SweepEvent other)
         {
-            IntersectionSweep.SweepEvent self = this;
-            if (self.X() != other.X())
+            if (this.X() != other.X())
             {
-                return self.X() - other.X();
+                return this.X() - other.X();
             }
-            IntersectionSweep.SweepEvent.EventKind ownKind = self.kind;
+            IntersectionSweep.SweepEvent.EventKind ownKind = this.kind;
             IntersectionSweep.SweepEvent.EventKind otherKind = other.kind;
             int ownXRounding;
             int ownYRounding;
             if (ownKind == IntersectionSweep.SweepEvent.EventKind.Intersection)
             {
-                ownXRounding = (int)self.xRounding;
-                ownYRounding = (int)self.yRounding;
+                ownXRounding = this.xRounding;
+                ownYRounding = this.yRounding;
             }
             else
             {
@@ -591,8 +584,8 @@ internal abstract class IntersectionSweep
             int otherYRounding;
             if (otherKind == IntersectionSweep.SweepEvent.EventKind.Intersection)
             {
-                otherXRounding = (int)other.xRounding;
-                otherYRounding = (int)other.yRounding;
+                otherXRounding = other.xRounding;
+                otherYRounding = other.yRounding;
             }
             else
             {
@@ -602,9 +595,9 @@ internal abstract class IntersectionSweep
             {
                 return ownXRounding - otherXRounding;
             }
-            if (self.Y() != other.Y())
+            if (this.Y() != other.Y())
             {
-                return self.Y() - other.Y();
+                return this.Y() - other.Y();
             }
             if (ownYRounding != otherYRounding)
             {
@@ -614,7 +607,7 @@ internal abstract class IntersectionSweep
             {
                 return (int)ownKind - (int)otherKind;
             }
-            return self.sequence - other.sequence;
+            return this.sequence - other.sequence;
         }
 
     }
@@ -664,9 +657,8 @@ internal abstract class IntersectionSweep
                 this.needsSort = true;
                 return;
             }
-            int lowest = 0;
             int i = this.Count - 1;
-            while (i >= lowest)
+            while (i >= 0)
             {
                 if (sweepEvent.CompareTo(this[i]) < 0)
                 {
@@ -695,7 +687,7 @@ internal abstract class IntersectionSweep
     }
     internal class HeadNode : IntersectionSweep.Node
     {
-        public HeadNode() : base(-2147483648)
+        public HeadNode() : base(int.MinValue)
         {
             this.Previous = (this.Next = this);
         }
@@ -728,7 +720,7 @@ internal abstract class IntersectionSweep
         {
             return this.Previous;
         }
-        public void Insert2(int key)
+        public void Insert(int key)
         {
             IntersectionSweep.Node current = this.Next;
             while (current != this)

@@ -60,52 +60,44 @@ internal class PolygonClipper {
       ReleaseContours(result, ref pending);
       return result;
     } catch {
-      Contour current;
-      for (; pending != null; pending = pending.nextContour, current.RemoveAllVertices())
-        current = pending;
+      for (; pending != null; pending = pending.nextContour)
+        pending.RemoveAllVertices();
       if (result != null)
         result.Clear();
       throw;
     } finally {
       Contour contour = this.subjectContours;
-      Contour next;
       do {
         foreach (ChainNode node in contour)
           node.visited = false;
-        next = contour.tailContour;
-        contour = next;
-      } while (next != this.subjectContours);
+        contour = contour.tailContour;
+      } while (contour != this.subjectContours);
     }
   }
   private static void BuildEdges(Contour first, ref EdgeNode edges) {
-    System.Collections.Generic.List<EdgeNode> buffer = new System.Collections.Generic.List<EdgeNode>();
+    List<EdgeNode> buffer = new List<EdgeNode>();
     Contour contour = first;
-    Contour next;
     do {
       foreach (ChainNode node in contour) {
         if (node.BuildEdgeRing(buffer, ref edges))
           contour.State(Contour.ContourState.Excluded);
       }
-      next = contour.tailContour;
-      contour = next;
-    } while (next != first);
+      contour = contour.tailContour;
+    } while (contour != first);
     buffer.TrimExcess();
   }
   private static void UpdateBounds(Contour first, Contour other) {
     Contour contour = first;
-    Contour next;
     do {
       contour.vertexCount = 0;
       foreach (ChainNode node in contour) {
         contour.vertexCount += 1;
         contour.IncludePoint(node.XCoordinate(), node.YCoordinate());
       }
-      next = contour.tailContour;
-      contour = next;
-    } while (next != first);
+      contour = contour.tailContour;
+    } while (contour != first);
   }
   private static void ClassifyContours(Contour contour, Contour stop, Region region) {
-    Contour next;
     do {
       if (contour.State() == Contour.ContourState.Excluded) {
         foreach (ChainNode node in contour) {
@@ -119,9 +111,8 @@ internal class PolygonClipper {
       else {
         contour.State(Contour.ContourState.Active);
       }
-      next = contour.tailContour;
-      contour = next;
-    } while (next != stop);
+      contour = contour.tailContour;
+    } while (contour != stop);
   }
   private static Boolean IsInRegion(Object target, Region region, ContourPredicate predicate) {
     foreach (Polygon polygon in region) {
@@ -162,7 +153,7 @@ internal class PolygonClipper {
 
     Stage stage = node.Previous().Kind;
     if (stage == Stage.Sixth || stage == Stage.Fifth) {
-      if (ContainsPoint(((SweepEvent)node).Point, region))
+      if (ContainsPoint(node.Point, region))
         stage = Stage.First;
       else
         stage = Stage.Second;
@@ -252,7 +243,7 @@ internal class PolygonClipper {
     Int32 index = (Int32)operation;
     Contour contour = first;
     Side side;
-    Contour copy, next;
+    Contour copy;
 
     do {
       if (contour.State() != Contour.ContourState.Excluded) {
@@ -268,9 +259,8 @@ internal class PolygonClipper {
           }
         }
       }
-      next = contour.tailContour;
-      contour = next;
-    } while (next != first);
+      contour = contour.tailContour;
+    } while (contour != first);
   }
   private static void CollectChain(ChainNode node, Region result, ref Contour pending, AllaDex.PolyBoolean.c20.Operation operation, PolygonSource source) {
     Int32 index = (Int32)operation;
@@ -515,14 +505,13 @@ internal struct EdgeVector {
     return false;
   }
   public Int32 CompareAngle(EdgeVector other) {
-    EdgeVector self = this;
-    Int32 selfQuadrant = self.Quadrant();
+    Int32 selfQuadrant = this.Quadrant();
     Int32 otherQuadrant = other.Quadrant();
 
     if (selfQuadrant != otherQuadrant)
       return selfQuadrant-otherQuadrant;
 
-    Int64 cross = (Int64)self.DeltaY*(Int64)other.DeltaX-(Int64)self.DeltaX*(Int64)other.DeltaY;
+    Int64 cross = (Int64)this.DeltaY*(Int64)other.DeltaX-(Int64)this.DeltaX*(Int64)other.DeltaY;
     if (cross < 0)
       return -1;
 
@@ -532,7 +521,7 @@ internal struct EdgeVector {
     return 0;
   }
 }
-internal class EdgeNode : System.Collections.Generic.IComparer<EdgeNode> {
+internal class EdgeNode : IComparer<EdgeNode> {
   private const Byte LeftFlag = 1;
 
   private const Byte DoneFlag = 2;

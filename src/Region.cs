@@ -246,7 +246,6 @@ internal class Region : IEnumerable
         {
             holder = null;
             Polygon candidate = headPolygon;
-            Polygon next;
 
             if (candidate == null)
                 throw new InvalidArgumentException();
@@ -257,10 +256,9 @@ internal class Region : IEnumerable
                     if (holder == null || candidate.FirstContour().IsInside(holder.FirstContour()))
                         holder = candidate;
 
-                next = candidate.nextPolygon;
-                candidate = next;
+                candidate = candidate.nextPolygon;
             }
-            while (next != headPolygon);
+            while (candidate != headPolygon);
 
             if (holder == null)
                 throw new InvalidArgumentException();

@@ -32,7 +32,7 @@ internal class SweepRunner : IntersectionSweep
     {
         ChainNode chain = (ChainNode)source;
         PolygonSource side = chain.IsSubject ? PolygonSource.Subject : PolygonSource.Clip;
-        return (ChainNode)global::SweepEvent.Create(side, x, y, null);
+        return global::SweepEvent.Create(side, x, y, null);
     }
     protected override void InitializeNode(global::SweepEvent vertex, ref object head)
     {
