@@ -10,8 +10,8 @@ namespace ElementArea {
 
         // конструктор для указанных областей
         public BooleanFactory(MyRegion a, MyRegion b) {
-            BoundsMin = new MyVertex((decimal)MyVertex.XYmax, (decimal)MyVertex.XYmax);
-            BoundsMax = new MyVertex((decimal)MyVertex.XYmin, (decimal)MyVertex.XYmin);
+            BoundsMin = new MyVertex(MyVertex.XYmax, MyVertex.XYmax);
+            BoundsMax = new MyVertex(MyVertex.XYmin, MyVertex.XYmin);
             AdjustBoundsByRegion(a);
             AdjustBoundsByRegion(b);
 

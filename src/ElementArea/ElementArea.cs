@@ -179,12 +179,8 @@ namespace ElementArea
 
 		private void GetOuterEdgeOpenings(ArrayList aMembers, ref ArrayList aaEdgeOpenings, ref List<Opening> aOpenings)
 		{
-			ArrayList aPoints = new ArrayList();
 			MyRegion cornerPoints = null;
 
-			Model.UI.Color cyan = new Model.UI.Color(1.0, 0.0, 0.0);
-			Model.UI.Color magenta = new Model.UI.Color(0.0, 1.0, 0.0);
-					
 			for(int i = 0; i < aMembers.Count; i++)
 			{
 				Part part = aMembers[i] as Part;

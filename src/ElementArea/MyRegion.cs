@@ -4,8 +4,8 @@ using AllaDex.PolyBoolean.c20;
 
 namespace ElementArea {
     internal class MyVertex {
-        public const int XYmin = -524288;
-        public const int XYmax = +524287;
+        public const int XYmin = Factory.MinCoordinatesValue;
+        public const int XYmax = Factory.MaxCoordinatesValue;
         const int Range = +(XYmax - XYmin);
 
         public decimal x;
